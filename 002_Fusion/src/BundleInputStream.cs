@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using Microsoft.Xna.Framework;
-using Microsoft.Phone.InteropServices;
+using System.Runtime.InteropServices;
 
 using Fusion.Interop;
 
@@ -87,9 +87,9 @@ namespace Fusion
 				int read = stream.Read(buffer, 0, Math.Min(buffer.Length, requested - bytesRead)); // The stream might read less than requested
 				if (read == 0)
 					break; // End of stream
-				// Offsets the native pointer as a 32-bit value; each chunk goes just after the
+				// Offsets the native pointer at its full width; each chunk goes just after the
 				// previous one.
-				Marshal.Copy(buffer, 0, new IntPtr(data.ToInt32() + bytesRead), read);
+				Marshal.Copy(buffer, 0, IntPtr.Add(data, bytesRead), read);
 				bytesRead += read;
 			}
 			// Remembered so CurrentData decodes only the bytes of the last read.

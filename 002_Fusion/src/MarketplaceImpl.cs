@@ -19,7 +19,7 @@ namespace Fusion
 				state = Guide.IsTrialMode ? LicenceState.TRIAL : LicenceState.FULL;
 			}
 
-			return Convert.ToSByte(state == LicenceState.TRIAL);
+			return System.Convert.ToSByte(state == LicenceState.TRIAL);
 		}
 
 		public void showMarketplace()

@@ -1,0 +1,8 @@
+using Fusion.Interop;
+
+namespace Fusion
+{
+	public class AudioDevice : IAudioDevice
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using Fusion.Interop;
+
+namespace Fusion
+{
+	public class LauncherProxy : ILauncher
+	{
+	}
+}
