@@ -18,6 +18,8 @@ namespace AngryBirdsRio
         GraphicsDeviceManager graphics;
         GamePadState oldState;
         Fusion.Game fusionGame;
+        Texture2D captureTexture;
+        Color[] capturePixels;
 
         /// <summary>
         /// Constructor
@@ -36,6 +38,8 @@ namespace AngryBirdsRio
             Content.RootDirectory = "Content";
 
             Fusion.Game.RegisterComDll("AngryBirdsRio-native.dll");
+            // Made here, as MonoGame raises OnActivated before Initialize runs.
+            fusionGame = new Fusion.Game();
 
             PhoneApplicationService.Current.Activated += gameActivatedHandler;
             PhoneApplicationService.Current.Deactivated += OnDeactivated;
@@ -52,7 +56,6 @@ namespace AngryBirdsRio
         /// </summary>
         protected override void Initialize()
         {
-                    fusionGame = new Fusion.Game();
             base.Initialize();
 	    
 		oldState = GamePad.GetState(PlayerIndex.One);
@@ -65,8 +68,22 @@ namespace AngryBirdsRio
         /// </summary>
         protected override void LoadContent()
         {
+            PresentationParameters pp = GraphicsDevice.PresentationParameters;
+            captureTexture = new Texture2D(GraphicsDevice, pp.BackBufferWidth, pp.BackBufferHeight);
+            capturePixels = new Color[pp.BackBufferWidth * pp.BackBufferHeight];
             string[] args = new[] { "", "config-mango.lua" };
-            fusionGame.Initialize(args, new Fusion.GraphicsDeviceProxy(this.GraphicsDevice));
+            fusionGame.Initialize(args, new Fusion.GraphicsDeviceProxy(this.GraphicsDevice) { captureDelegate = CaptureBackBuffer });
+        }
+
+        /// <summary>
+        /// Gives the player what the back buffer holds now, in one texture made before the
+        /// player starts and reused by each capture.
+        /// </summary>
+        private Texture2D CaptureBackBuffer()
+        {
+            GraphicsDevice.GetBackBufferData(capturePixels);
+            captureTexture.SetData(capturePixels);
+            return captureTexture;
         }
 
         /// <summary>

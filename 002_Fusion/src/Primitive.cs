@@ -373,9 +373,9 @@ namespace Fusion
 			if (indexData != null)
 			{
 				indexBuffer.SetData<short>(indexData.Data, indices);
-                // Draws start at offset 0 in each buffer, so the data has to start there after
-                // SetData.
-                device.Device.DrawIndexedPrimitives(this.primitiveType, 0, 0, this.vertices, 0, numPrimitivesXNA);
+                // Vertices start at offset 0 of each binding; indices start where SetData put them.
+                device.Device.Indices = indexBuffer.Inner;
+                device.Device.DrawIndexedPrimitives(this.primitiveType, 0, 0, this.vertices, indexBuffer.StartIndex, numPrimitivesXNA);
 			}
 			else
 			{

@@ -24,7 +24,8 @@ namespace Microsoft.Xna.Framework.GamerServices
 		public static IAsyncResult BeginShowKeyboardInput(PlayerIndex player, string title, string description, string defaultText, AsyncCallback callback, object state)
 		{
 			Console.WriteLine("Guide: keyboard '{0}': {1} [{2}]", title, description, defaultText);
-			var task = Task.Factory.StartNew(s => Console.In.ReadLine(), state);
+			System.IO.TextReader input = Console.In;
+			var task = Task.Factory.StartNew(s => input.ReadLine(), state);
 			if (callback != null)
 				task.ContinueWith(t => callback(t));
 			return task;
