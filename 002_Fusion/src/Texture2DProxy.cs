@@ -60,7 +60,7 @@ namespace Fusion
 
 		public void BlitMemoryBuffer(XRect argRect, int miplevel)
 		{
-			if (!memoryBuffer.IsLocked)
+			if (memoryBuffer == null || !memoryBuffer.IsLocked)
 			{
 				throw new System.InvalidOperationException("ITexture2D object must be locked before calling BlitMemoryBuffer");
 			}
@@ -73,7 +73,7 @@ namespace Fusion
 
 		public void GetTextureData()
 		{
-			if (!memoryBuffer.IsLocked)
+			if (memoryBuffer == null || !memoryBuffer.IsLocked)
 			{
 				throw new System.InvalidOperationException("ITexture2D object must be locked before calling GetTextureData");
 			}
@@ -83,7 +83,7 @@ namespace Fusion
 
 		public IntPtr GetMemoryBuffer()
 		{
-			if (!memoryBuffer.IsLocked)
+			if (memoryBuffer == null || !memoryBuffer.IsLocked)
 			{
 				throw new System.InvalidOperationException("ITexture2D object must be locked before calling GetMemoryBuffer");
 			}
