@@ -139,8 +139,11 @@ public class DrawingTests
 			Proxy.Viewport = new XRect { X = 10, Y = 20, Width = 100, Height = 50 };
 			Proxy.ScissorRect = new XRect { X = 0, Y = 0, Width = 500, Height = 500 };
 			XRect scissor = Proxy.ScissorRect;
+			Proxy.ScissorRect = new XRect { X = 50, Y = 30, Width = 100, Height = 100 };
+			XRect offset = Proxy.ScissorRect;
 			Proxy.Viewport = screen;
 			Assert.Equal(new XRect { X = 10, Y = 20, Width = 100, Height = 50 }, scissor);
+			Assert.Equal(new XRect { X = 50, Y = 30, Width = 60, Height = 40 }, offset);
 		});
 	}
 
@@ -207,6 +210,11 @@ public class DrawingTests
 			Assert.Equal(Color.Black, Pixel(0.2f, -0.4f));
 			Assert.Equal(Color.Blue, Pixel(0.6f, 0));
 			Assert.Equal(Color.Black, Pixel(0.95f, 0));
+			// A vertex range that starts past the first triangle draws only the second one.
+			plain.BeginPass(0);
+			Shape(PrimType.TriangleList, Color.Red, null, -0.9f, 0.6f, -0.4f, 0.6f, -0.4f, 0.9f, 0.4f, 0.6f, 0.9f, 0.6f, 0.9f, 0.9f).Render(3, 6);
+			Assert.Equal(Color.Black, Pixel(-0.5f, 0.65f));
+			Assert.Equal(Color.Red, Pixel(0.8f, 0.65f));
 
 			int size;
 			strip.Lock();
@@ -238,6 +246,10 @@ public class DrawingTests
 			Assert.Equal(Blend.SourceAlpha, Device.BlendState.ColorSourceBlend);
 			Assert.Equal(Blend.InverseSourceAlpha, Device.BlendState.AlphaDestinationBlend);
 			Assert.Equal(Microsoft.Xna.Framework.Graphics.CullMode.None, Device.RasterizerState.CullMode);
+			// A single-sided effect after it culls again as the player set.
+			Plain().BeginPass(0);
+			Assert.Equal(Microsoft.Xna.Framework.Graphics.CullMode.CullClockwiseFace, Device.RasterizerState.CullMode);
+			Proxy.GetRasterizerState().CullMode = CullMode.None;
 			Color moved = Pixel(0.5f, 0);
 			Assert.Equal(Color.Black, Pixel(0, 0));
 			// BasicEffect multiplies the colour by alpha, and the blend does again.

@@ -58,11 +58,11 @@ namespace Fusion
 			deviceProxy.GetBlendState().AlphaDestinationBlend = destination;
 			deviceProxy.GetBlendState().ColorSourceBlend = source;
 			deviceProxy.GetBlendState().ColorDestinationBlend = destination;
-			// A non-double-sided effect does not reset the cull mode, so a cull mode of None set
-			// by an earlier double-sided effect carries over.
-			if (doubleSided)
-				deviceProxy.GetRasterizerState().CullMode = Fusion.Interop.CullMode.None;
 			deviceProxy.FlushState();
+			// A double-sided effect turns culling off for its own pass only; the player's cull
+			// mode stays in the proxy, so the next single-sided pass flushes it again.
+			if (doubleSided)
+				deviceProxy.Device.RasterizerState = RasterizerState.CullNone;
 		}
 		public int PassCount
 		{

@@ -177,8 +177,8 @@ namespace Fusion
 				//Must ensure scissor rectangle is never outside viewport.
 				outputRect.X = Math.Max(value.X, device.Viewport.X);
 				outputRect.Y = Math.Max(value.Y, device.Viewport.Y);
-				outputRect.Width = Math.Min(value.Width, device.Viewport.Width);
-				outputRect.Height = Math.Min(value.Height, device.Viewport.Height);
+				outputRect.Width = Math.Min(value.X + value.Width, device.Viewport.X + device.Viewport.Width) - outputRect.X;
+				outputRect.Height = Math.Min(value.Y + value.Height, device.Viewport.Y + device.Viewport.Height) - outputRect.Y;
 			
 				device.ScissorRectangle = outputRect;
 			}

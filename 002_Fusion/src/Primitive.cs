@@ -133,10 +133,8 @@ namespace Fusion
 				VertexDataFormat dataFormat = format.GetDataFormat(dataType);
 				if (dataFormat != VertexDataFormat.DF_NONE)
 				{
-					// The separator test uses the type's position, not whether something was
-					// appended before, so a leading ", " appears when the first used type is not
-					// the zero value.
-					if (dataType > 0) sb.Append(", ");
+					// A separator goes before every format but the first one appended.
+					if (sb.Length > 1) sb.Append(", ");
 					sb.Append(dataFormat);
 				}
 			}
@@ -379,7 +377,7 @@ namespace Fusion
 			}
 			else
 			{
-                device.Device.DrawPrimitives(this.primitiveType, 0, numPrimitivesXNA);
+                device.Device.DrawPrimitives(this.primitiveType, vertexBegin, numPrimitivesXNA);
 			}
 		}
 
