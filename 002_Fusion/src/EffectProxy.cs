@@ -52,7 +52,7 @@ namespace Fusion
 		public void BeginPass( int index )
 		{
 			// Applying the pass first and the proxy state after means the flush below sets the
-			// final blend and cull state for the draw.
+			// final blend state, and the player's cull state, for the draw.
 			effect.CurrentTechnique.Passes[index].Apply();
 			deviceProxy.GetBlendState().AlphaSourceBlend = source;
 			deviceProxy.GetBlendState().AlphaDestinationBlend = destination;
