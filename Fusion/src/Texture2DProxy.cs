@@ -65,7 +65,7 @@ namespace Fusion
 				throw new System.InvalidOperationException("ITexture2D object must be locked before calling BlitMemoryBuffer");
 			}
 
-			Rectangle rect = new Rectangle((int)argRect.X, (int)argRect.Y, (int)argRect.Width, (int)argRect.Height);
+			Rectangle rect = new Rectangle(argRect.X, argRect.Y, argRect.Width, argRect.Height);
 			// The whole buffer length is written, so it must match the rectangle size times the
 			// bytes per pixel.
 			Texture.SetData(miplevel, rect, memoryBuffer.Data, 0, memoryBuffer.Length);
@@ -97,8 +97,8 @@ namespace Fusion
 		/// </summary>
 		public void Lock(int size, XRect argRect)
 		{
-			int pageBytes = argRect.Width * argRect.Height;
-			int lockSize = Math.Max(size, pageBytes * bpp / 8);
+			int pixels = argRect.Width * argRect.Height;
+			int lockSize = Math.Max(size, pixels * bpp / 8);
 
 			memoryBuffer = new Buffer<byte>(lockSize);
 			memoryBuffer.Lock();
