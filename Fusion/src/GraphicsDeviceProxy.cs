@@ -93,9 +93,9 @@ namespace Fusion
 			// as the next draw.
 			FlushState();
 			Microsoft.Xna.Framework.Graphics.ClearOptions xnaOpts = (Microsoft.Xna.Framework.Graphics.ClearOptions)options;
-			// Bit 0x04 is cleared from the options before they reach the device, so only the
+			// The stencil bit is cleared from the options before they reach the device, so only the
 			// remaining bits are passed through.
-			xnaOpts &= ~(Microsoft.Xna.Framework.Graphics.ClearOptions)0x04;
+			xnaOpts &= ~Microsoft.Xna.Framework.Graphics.ClearOptions.Stencil;
 			device.Clear(xnaOpts, new Vector4(color.x0, color.x1, color.x2, color.x3), depth, stencil);
 		}
 		
@@ -186,15 +186,13 @@ namespace Fusion
 		
 		public ITexture2D CreateTexture(int w, int h, sbyte mipmap, XnaSurfaceFormat format, int bpp)
 		{
-			// Relies on the implicit conversion from XnaSurfaceFormat to SurfaceFormat.
-			SurfaceFormat xnaFormat = format;
-			bool proxyMipmap = (mipmap != 0);
 			// A zero bits-per-pixel value would give a texture with no storage, so it is refused
 			// here.
 			if (bpp == 0)
 				throw new ArgumentOutOfRangeException("Tried to create texture with 0 bpp");
 				
-			return new Texture2DProxy(this, w, h, proxyMipmap, xnaFormat, bpp);
+			// Relies on the implicit conversion from XnaSurfaceFormat to SurfaceFormat.
+			return new Texture2DProxy(this, w, h, mipmap != 0, format, bpp);
 		}
 		
 		public ITexture2D CreateRenderTarget(int w, int h, sbyte mipmap, XnaSurfaceFormat format)
