@@ -26,15 +26,15 @@ namespace Fusion
 
 			Effect.SpecularPower = 5; 
 			Effect.AmbientLightColor = new Vector3(0.10f, 0.10f, 0.10f);  
-			Effect.LightingEnabled = (flags & ShaderOptions.Lighting) == 0 ? false : true;
-			Effect.TextureEnabled = (flags & ShaderOptions.Texture) == 0 ? false : true;
+			Effect.LightingEnabled = (flags & ShaderOptions.Lighting) != 0;
+			Effect.TextureEnabled = (flags & ShaderOptions.Texture) != 0;
 			// The default projection maps -1..1 straight to the screen; the player normally
 			// replaces it through SetMatrix.
 			Effect.Projection = Matrix.CreateOrthographicOffCenter(-1.00f, 1.00f, -1.00f, 1.00f, -10.000f, 10000.0f);
 
 			Effect.DiffuseColor = new Vector3(1, 1, 1);
 			Effect.Alpha = 1;
-			Effect.VertexColorEnabled = (flags & ShaderOptions.MaterialColor) == 0 ? false : true;
+			Effect.VertexColorEnabled = (flags & ShaderOptions.MaterialColor) != 0;
 		}
 
 		public void SetTexture(int texid, ITexture2D argTexture)

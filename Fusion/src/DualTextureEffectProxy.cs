@@ -32,7 +32,7 @@ namespace Fusion
 
 			Effect.DiffuseColor = new Vector3(1,1,1);
 			Effect.Alpha = 1;
-			Effect.VertexColorEnabled = (flags & ShaderOptions.MaterialColor) == 0 ? false : true;
+			Effect.VertexColorEnabled = (flags & ShaderOptions.MaterialColor) != 0;
 		}
 
 		public void SetTexture(int texid, ITexture2D argTexture)

@@ -77,7 +77,7 @@ namespace Fusion
 			// Both checks are needed: the name must be mapped and the built-in effect must expose
 			// that parameter, or the value is dropped.
 			if (paramNames.ContainsKey(name) && effect.Parameters[paramNames[name]] != null)
-				effect.Parameters[paramNames[name]].SetValue(value == 0 ? false : true);
+				effect.Parameters[paramNames[name]].SetValue(value != 0);
 		}
 
 		public void SetInt( string name, int value )
