@@ -99,24 +99,24 @@ namespace Fusion
 		
 		public sbyte Seek(int offset, XSeekMode seekMode)
 		{
-			System.IO.SeekOrigin xnaMode = System.IO.SeekOrigin.Begin; 
+			System.IO.SeekOrigin origin = System.IO.SeekOrigin.Begin; 
 			switch (seekMode)
 			{
 				case XSeekMode.SeekCur:
-					xnaMode = System.IO.SeekOrigin.Current;
+					origin = System.IO.SeekOrigin.Current;
 					break;
 				case XSeekMode.SeekEnd:
-					xnaMode = System.IO.SeekOrigin.End;
+					origin = System.IO.SeekOrigin.End;
 					break;
 				case XSeekMode.SeekSet:
-					xnaMode = System.IO.SeekOrigin.Begin;
+					origin = System.IO.SeekOrigin.Begin;
 					break;
 			}		
 			
 			long beforeSeek = stream.Position;
-			long pos = stream.Seek(offset, xnaMode); //We should always get our new position
+			long pos = stream.Seek(offset, origin); //We should always get our new position
 			bool success = false;
-			switch (xnaMode)
+			switch (origin)
 			{
 				case System.IO.SeekOrigin.Begin:
 					// Returns 1 only when the resulting position is the expected one; a seek that

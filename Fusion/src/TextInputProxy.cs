@@ -10,7 +10,7 @@ namespace Fusion
 	{
 		private bool m_isKeyboardEnabled = false;
 		private string m_text;
-		private IAsyncResult m_defaultResult;
+		private IAsyncResult m_keyboardResult;
 
 		public void EnableKeyboard(sbyte enable, string title, string description, string defaultText)
 		{
@@ -21,14 +21,14 @@ namespace Fusion
 			if (m_isKeyboardEnabled == false && enable != 0)
 			{
 				m_isKeyboardEnabled = true;
-				m_defaultResult = Microsoft.Xna.Framework.GamerServices.Guide.BeginShowKeyboardInput(Microsoft.Xna.Framework.PlayerIndex.One, title, description, defaultText, new AsyncCallback(OnEndKeyboard), null);
+				m_keyboardResult = Microsoft.Xna.Framework.GamerServices.Guide.BeginShowKeyboardInput(Microsoft.Xna.Framework.PlayerIndex.One, title, description, defaultText, new AsyncCallback(OnEndKeyboard), null);
 				return;
 			}
 			else if (m_isKeyboardEnabled == true)
 			{
 				// A call made while the keyboard is open closes the pending request and waits for
 				// it to finish.
-				Microsoft.Xna.Framework.GamerServices.Guide.EndShowKeyboardInput(m_defaultResult);
+				Microsoft.Xna.Framework.GamerServices.Guide.EndShowKeyboardInput(m_keyboardResult);
 			}
 
 			m_isKeyboardEnabled = false;
