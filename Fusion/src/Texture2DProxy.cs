@@ -112,6 +112,6 @@ namespace Fusion
 
 		public int Height { get { return height; } }
 		public int Width { get { return width; } }
-		public XnaSurfaceFormat Format { get { return (XnaSurfaceFormat)format; } }
+		public XnaSurfaceFormat Format { get { return format; } }
 	}
 }
